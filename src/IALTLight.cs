@@ -1,0 +1,6 @@
+namespace AuroraLight
+{
+    interface IALTLight : ILight
+    {
+    }
+}

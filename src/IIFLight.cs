@@ -1,0 +1,6 @@
+namespace AuroraLight
+{
+    interface IIFLight : ILight
+    {
+    }
+}
