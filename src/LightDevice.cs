@@ -2,8 +2,11 @@ using System.Collections.Generic;
 using Aurora.Api;
 using Aurora.Api.Devices;
 using AuroraLight.ALT;
+using AuroraLight.CALLATIX;
 using AuroraLight.ERI;
+using AuroraLight.IF;
 using AuroraLight.LvsPn;
+using AuroraLight.Welsano;
 
 namespace AuroraLight
 {
@@ -58,6 +61,18 @@ namespace AuroraLight
                 case eLight.ERI:
                     _light = new ERILight(DeviceId, IsSimul, 4);
                     break;
+                case eLight.LCP:
+                    _light = new LCPLight(DeviceId, IsSimul, 8);
+                    break;
+                case eLight.IF:
+                    _light = new IFLight(DeviceId, IsSimul, 8);
+                    break;
+                case eLight.EN:
+                    _light = new ENLight(DeviceId, IsSimul, 8);
+                    break;
+                case eLight.PN:
+                    _light = new PNLight(DeviceId, IsSimul, 8);
+                    break;
             }
             // With an eLight value not listed above, _light stays null and this call throws.
             return _light.InitInternal(config.ConnConfig as SerialConnConfig) ? ERR_OK : ERR_DEV_UNKNOWN;
@@ -84,12 +99,10 @@ namespace AuroraLight
             return _light.InitInternal(conn);
         }
 
-        /// <summary>
-        /// Unlike the single-channel overload, this one has no simulation check and goes straight
-        /// to the driver.
-        /// </summary>
         public int SetLightValue(List<int> values)
         {
+            if (this.IsSimul) return ERR_OK;
+
             return _light.SetLightValueInternal(values);
         }
 

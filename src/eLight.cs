@@ -9,5 +9,9 @@ namespace AuroraLight
         ALT_4CH,
         ALT_8CH,
         ERI,
+        LCP,
+        IF,
+        EN,
+        PN,
     }
 }

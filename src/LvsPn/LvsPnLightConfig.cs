@@ -8,7 +8,7 @@ namespace AuroraLight.LvsPn
     /// LvsPn settings. The only extra field is the percent-scaling flag, and the serial defaults
     /// drop to 9600 baud.
     /// </summary>
-    class LvsPnLightConfig : LightConfig
+    public class LvsPnLightConfig : LightConfig
     {
         public LvsPnLightConfig()
         {

@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Ports;
 using System.Text;
 using System.Threading;
+using Aurora.Api.Devices;
 using Xunit;
 
 namespace AuroraLight.Tests
@@ -17,6 +18,7 @@ namespace AuroraLight.Tests
         static readonly string Dir = Path.Combine(Path.GetTempPath(), "aurora-com-" + Environment.ProcessId);
         readonly Process _socat;
         readonly SerialPort _peer;
+        readonly int _port;
 
         static Pty()
         {
@@ -26,11 +28,21 @@ namespace AuroraLight.Tests
 
         public Pty(int port)
         {
+            _port = port;
             string peer = Path.Combine(Dir, "peer" + port);
             _socat = Process.Start("socat", $"pty,raw,echo=0,link={Dir}/COM{port} pty,raw,echo=0,link={peer}");
             for (int i = 0; i < 100 && !(File.Exists(peer) && File.Exists($"{Dir}/COM{port}")); i++) Thread.Sleep(20);
             _peer = new SerialPort(peer) { ReadTimeout = 3000 };
             _peer.Open();
+        }
+
+        /// <summary>
+        /// Points the config's serial connection at this pair.
+        /// </summary>
+        public T Configure<T>(T config) where T : IDeviceConfig
+        {
+            ((SerialConnConfig)config.ConnConfig).PortNum = _port;
+            return config;
         }
 
         /// <summary>
