@@ -15,11 +15,11 @@ namespace AuroraLight.View
             InitializeComponent();
         }
         /// <summary>
-        /// The aurora argument is not used. DataContext is set to a field that this class never
-        /// assigns.
+        /// Binds the panel to the light that the host's DeviceManager holds under deviceId.
         /// </summary>
-        public void SetDataContext(IAuroraEnvironment aurora)
+        public void SetDataContext(IAuroraEnvironment aurora, string deviceId)
         {
+            viewmodel = new UCLightViewModel(aurora, deviceId, 0);
             DataContext = viewmodel;
         }
     }
