@@ -220,8 +220,8 @@ namespace AuroraLight.ALT
         /// <returns></returns>
         private bool CommandBeforeCheck()
         {
-            // Reopens the port once if it has closed; a previous communication error still blocks
-            // every command until a later successful write clears it.
+            // Reopens the port once if it has closed; a previous communication error does not
+            // block the command, and the next write's result sets the flag again.
             if (!IsPortOpen()) Open(_connConfig);
 
             if (!IsPortOpen())
@@ -229,7 +229,6 @@ namespace AuroraLight.ALT
                 _commError = true;
                 return false;
             }
-            else if (_commError) return false;
             else return true;
         }
 
@@ -633,12 +632,11 @@ namespace AuroraLight.ALT
                 {
                     sum ^= iValue[i];
                 }
-                // Checksum is the XOR of channels 0 to 6 with channel 7 plus one. Example: all 0
-                // except channel 7 = 10 gives 11. Channel 7 at 255 gives 256, which overflows
-                // Convert.ToByte and is reported as failure.
+                // Checksum is the low byte of the XOR of channels 0 to 6 with channel 7 plus one.
+                // Example: all 0 except channel 7 = 10 gives 11; channel 7 at 255 gives 256, sent as 0.
                 sum ^= (iValue[7] + 1);
 
-                dataSend[11] = Convert.ToByte(sum);
+                dataSend[11] = (byte)sum;
                 dataSend[12] = 0xEE;
                 dataSend[13] = 0xEE;
 

@@ -62,9 +62,8 @@ namespace AuroraLight.CALLATIX
 
                 if (result)
                 {
-                    // OffLightInternal returns 0 for SUCCESS. It only reports whether the port was
-                    // open, because SetLightPowerStatus catches its own write failures and never
-                    // passes them up.
+                    // OffLightInternal returns 0 for SUCCESS: the port was open and every channel's
+                    // off command was written.
                     result = OffLightInternal() == 0;
 
                     if (result) Log.D(String.Format("[ {0} CONNECTED ]", _deviceId));
@@ -80,9 +79,9 @@ namespace AuroraLight.CALLATIX
             }
             catch (Exception ex)
             {
-                // If an exception is thrown, _commError keeps whatever value it had before this
-                // call.
+                // If an exception is thrown, _commError is set.
                 Log.W($"InitInternal Failed. ( {ex.Message} )");
+                _commError = true;
                 return result;
             }
         }
@@ -96,7 +95,7 @@ namespace AuroraLight.CALLATIX
             {
                 if (!IsConnected()) { return (int)ErrorCode.ERR_PORT_IS_NOT_OPENED; }
 
-                SetAllLightPowerStatus(false);
+                if (!SetAllLightPowerStatus(false)) return (int)ErrorCode.ERROR;
 
                 return (int)ErrorCode.SUCCESS;
             }
@@ -112,7 +111,7 @@ namespace AuroraLight.CALLATIX
             {
                 if (!IsConnected()) { return (int)ErrorCode.ERR_PORT_IS_NOT_OPENED; }
 
-                SetLightPowerStatus(iChannel, false);
+                if (!SetLightPowerStatus(iChannel, false)) return (int)ErrorCode.ERROR;
                 return (int)ErrorCode.SUCCESS;
             }
             catch (Exception ex)
@@ -157,25 +156,27 @@ namespace AuroraLight.CALLATIX
 
 
 
-        public void SetAllLightPowerStatus(bool on)
+        public bool SetAllLightPowerStatus(bool on)
         {
+            bool result = true;
             for (int i = 0; i < _lightChannelCount; i++)
             {
-                SetLightPowerStatus(i, on);
+                if (!SetLightPowerStatus(i, on)) { result = false; }
             }
+            return result;
         }
 
         /// <summary>
         /// Frame layout: STX, channel digits, 'o' for on or 'f' for off, ETX. For example, channel
-        /// 2 on is sent as STX "2o" ETX. An out-of-range channel or a closed port is ignored
-        /// without any error.
+        /// 2 on is sent as STX "2o" ETX. An out-of-range channel, a closed port or a failed write
+        /// returns false.
         /// </summary>
-        public void SetLightPowerStatus(int channel, bool bOn)
+        public bool SetLightPowerStatus(int channel, bool bOn)
         {
             try
             {
-                if (!IsConnected()) { return; }
-                if (channel < 0 || (_lightChannelCount - 1) < channel) { return; }
+                if (!IsConnected()) { return false; }
+                if (channel < 0 || (_lightChannelCount - 1) < channel) { return false; }
 
 
 
@@ -186,13 +187,13 @@ namespace AuroraLight.CALLATIX
                     {
                         string strCommand = "" + STX + channel + "o" + ETX;
 
-                        base.Write(strCommand);
+                        return base.Write(strCommand);
                     }
                     else
                     {
                         string strCommand = "" + STX + channel + "f" + ETX;
 
-                        base.Write(strCommand);
+                        return base.Write(strCommand);
                     }
 
                 }
@@ -200,6 +201,7 @@ namespace AuroraLight.CALLATIX
             catch (Exception ex)
             {
                 Log.W($"{channel}ch SetLightPowerStatus Failed. ( {ex.Message} )");
+                return false;
             }
         }
 

@@ -85,9 +85,8 @@ namespace AuroraLight.ERI
                 // -17000 means not connected; connection is checked before any command is written.
                 if (!IsConnected()) return -17000;
 
-                // Per-channel failures are only logged inside SetLightPowerStatus, so this returns
-                // 0 even if some channels failed to switch off.
-                SetAllLightPowerStatus(false);
+                // Every channel is tried; if any of them failed to switch off, this returns -1000.
+                if (!SetAllLightPowerStatus(false)) return -1000;
 
                 return 0;
             }
@@ -109,7 +108,7 @@ namespace AuroraLight.ERI
             {
                 if (!IsConnected()) return -17000;
 
-                SetLightPowerStatus(iChannel, false);
+                if (!SetLightPowerStatus(iChannel, false)) return -1000;
 
                 return 0;
             }
@@ -162,7 +161,7 @@ namespace AuroraLight.ERI
                 int result = SetLightBrightness(iChannel, iValue);
                 if (result != 0) return result;
 
-                SetLightPowerStatus(iChannel, true);
+                if (!SetLightPowerStatus(iChannel, true)) return -1000;
 
                 return 0;
             }
@@ -179,12 +178,14 @@ namespace AuroraLight.ERI
         /// 전체 채널 조명 On/Off
         /// </summary>
         /// <param name="on"></param>
-        public void SetAllLightPowerStatus(bool on)
+        public bool SetAllLightPowerStatus(bool on)
         {
+            bool result = true;
             for(int i = 0; i < _lightChannelCount; i++)
             {
-                SetLightPowerStatus(i, on);
+                if (!SetLightPowerStatus(i, on)) result = false;
             }
+            return result;
         }
 
         /// <summary>
@@ -192,14 +193,14 @@ namespace AuroraLight.ERI
         /// </summary>
         /// <param name="channel"></param>
         /// <param name="on"></param>
-        public void SetLightPowerStatus(int channel, bool on)
+        public bool SetLightPowerStatus(int channel, bool on)
         {
             try
             {
-                if (!IsConnected()) return;
+                if (!IsConnected()) return false;
 
-                // Out-of-range channels are ignored silently here, with no log and no error code.
-                if (channel < 0 || _lightChannelCount - 1 < channel) return;
+                // Out-of-range channels return false here, with no log.
+                if (channel < 0 || _lightChannelCount - 1 < channel) return false;
 
                 // The lock keeps a command and its cached state update together when several
                 // threads drive the same port.
@@ -213,16 +214,18 @@ namespace AuroraLight.ERI
                             on ? 1 : 0
                         );
                     byte[] bufSend = Encoding.UTF8.GetBytes(requestMessage);
-                    Write(bufSend);
+                    if (!Write(bufSend)) return false;
 
                     // Cached state is updated after the write without any reply from the
                     // controller, so it reflects what was sent, not what was confirmed.
                     IsOn[channel] = on;
+                    return true;
                 }
             }
             catch (Exception e)
             {
                 Log.W($"{channel}ch {nameof(SetLightPowerStatus)} Failed. ( {e.Message} )", nameof(SetLightPowerStatus));
+                return false;
             }
         }
 
@@ -252,7 +255,7 @@ namespace AuroraLight.ERI
                             brightnessValue
                         );
                     byte[] bufSend = Encoding.UTF8.GetBytes(requestMessage);
-                    Write(bufSend);
+                    if (!Write(bufSend)) return -1000;
 
                     LightValue[channel] = brightnessValue;
 

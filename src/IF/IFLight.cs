@@ -64,6 +64,7 @@ namespace AuroraLight.IF
             catch (Exception ex)
             {
                 Log.W($"InitInternal Failed. ( {ex.Message} )");
+                _commError = true;
                 return result;
             }
         }
@@ -77,7 +78,7 @@ namespace AuroraLight.IF
             {
                 if (!IsConnected()) { return (int)ErrorCode.ERR_PORT_IS_NOT_OPENED; }
 
-                SetAllLightPowerStatus(false);
+                if (!SetAllLightPowerStatus(false)) return (int)ErrorCode.ERROR;
 
                 return (int)ErrorCode.SUCCESS;
             }
@@ -93,7 +94,7 @@ namespace AuroraLight.IF
             {
                 if (!IsConnected()) { return (int)ErrorCode.ERR_PORT_IS_NOT_OPENED; }
 
-                SetLightPowerStatus(iChannel, false);
+                if (!SetLightPowerStatus(iChannel, false)) return (int)ErrorCode.ERROR;
                 return (int)ErrorCode.SUCCESS;
             }
             catch (Exception ex)
@@ -138,20 +139,22 @@ namespace AuroraLight.IF
 			}
 		}
 
-		public void SetAllLightPowerStatus(bool on)
+		public bool SetAllLightPowerStatus(bool on)
 		{
+			bool result = true;
 			for (int i = 0; i < _lightChannelCount; i++)
 			{
-				SetLightPowerStatus(i, on);
+				if (!SetLightPowerStatus(i, on)) { result = false; }
 			}
+			return result;
 		}
 
-		public void SetLightPowerStatus(int channel, bool bOn)
+		public bool SetLightPowerStatus(int channel, bool bOn)
 		{
 			try
 			{
-				if (!IsConnected()) { return; }
-				if (channel < 0 || (_lightChannelCount - 1) < channel) { return; }
+				if (!IsConnected()) { return false; }
+				if (channel < 0 || (_lightChannelCount - 1) < channel) { return false; }
 
 				lock (this)
 				{
@@ -182,13 +185,14 @@ namespace AuroraLight.IF
 					packet[4] = array[2];
 					packet[5] = 0x03;
 
-					Write(packet, 0);
+					return Write(packet, 0);
 
 				}
 			}
 			catch (Exception ex)
 			{
 				Log.W($"{channel}ch SetLightPowerStatus Failed. ( {ex.Message} )");
+				return false;
 			}
 		}
 

@@ -76,8 +76,8 @@ namespace AuroraLight.LvsPn
                 List<int> values = Enumerable.Repeat(0, 4).ToList();
 
                 var request = CreateAllChannelBrightnessReqMsg(values);
-                // When Write fails, nothing is read and the method still returns ERR_OK, and the
-                // cache is left unchanged.
+                // When Write fails, nothing is read, the cache is left unchanged and the method
+                // returns ERR_DEV_COMMUNICATION.
                 if (Write(request))
                 {
                     byte[] header = new byte[LENGTH_RESPONSE_MSG];
@@ -99,6 +99,7 @@ namespace AuroraLight.LvsPn
                     // The cache is updated only after the board has sent ACK.
                     LightValueSet(0);
                 }
+                else return ERR_DEV_COMMUNICATION;
             }
             return ERR_OK;
         }
@@ -133,6 +134,7 @@ namespace AuroraLight.LvsPn
 
                     LightValueSet(iChannel, 0);
                 }
+                else return ERR_DEV_COMMUNICATION;
             }
 
             return ERR_OK;
@@ -181,6 +183,7 @@ namespace AuroraLight.LvsPn
                     // not the scaled values that were sent.
                     LightValueSet(values);
                 }
+                else return ERR_DEV_COMMUNICATION;
             }
             return ERR_OK;
         }
@@ -220,6 +223,7 @@ namespace AuroraLight.LvsPn
                     // The cache keeps the unscaled input value, matching the all-channel overload.
                     LightValueSet(nCh, nVal);
                 }
+                else return ERR_DEV_COMMUNICATION;
             }
 
             return ERR_OK;

@@ -133,7 +133,7 @@ namespace AuroraLight.LvsPn
             lock (LockThis)
             {
                 var request = CreateSingleChannelBrightnessReqMsg(iChannel, denormailzed);
-                // A failed Write skips the reply check and still returns true.
+                // A failed Write returns false without waiting for a reply.
                 if (Write(request))
                 {
                     byte[] header = new byte[LENGTH_RESPONSE_MSG];
@@ -150,6 +150,7 @@ namespace AuroraLight.LvsPn
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -251,6 +252,7 @@ namespace AuroraLight.LvsPn
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -325,6 +327,7 @@ namespace AuroraLight.LvsPn
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;

@@ -25,10 +25,10 @@ namespace AuroraLight.View
                 try
                 {
                     // The device is written only when the value actually changes, and only on the
-                    // channel currently selected.
+                    // channel currently selected while it is not switched off.
                     if (SetProperty(ref _nSliderValue, value))
                     {
-                        if (_LightDevice != null && _LightDevice._light != null)
+                        if (_LightDevice != null && _LightDevice._light != null && buttonOnOffToggle?[cbChannel] != true)
                             _LightDevice._light.SetLightValueInternal(cbChannel, value);
                     }
                 }

@@ -102,6 +102,7 @@ namespace AuroraLight.Welsano
             catch (Exception ex)
             {
                 Log.W($"InitInternal Failed. ( {ex.Message} )");
+                _commError = true;
                 return result;
             }
         }
@@ -115,7 +116,7 @@ namespace AuroraLight.Welsano
             {
                 if (!IsConnected()) { return (int)ErrorCode.ERR_PORT_IS_NOT_OPENED; }
 
-                SetAllLightPowerStatus(false);
+                if (!SetAllLightPowerStatus(false)) return (int)ErrorCode.ERROR;
 
                 return (int)ErrorCode.SUCCESS;
             }
@@ -131,7 +132,7 @@ namespace AuroraLight.Welsano
             {
                 if (!IsConnected()) { return (int)ErrorCode.ERR_PORT_IS_NOT_OPENED; }
 
-                SetLightPowerStatus(iChannel, false);
+                if (!SetLightPowerStatus(iChannel, false)) return (int)ErrorCode.ERROR;
                 return (int)ErrorCode.SUCCESS;
             }
             catch (Exception ex)
@@ -234,25 +235,27 @@ namespace AuroraLight.Welsano
             EthernetEnvironmentDataRegister = 0x44,
         }
 
-        public void SetAllLightPowerStatus(bool on)
+        public bool SetAllLightPowerStatus(bool on)
         {
+            bool result = true;
             for (int i = 0; i < _lightChannelCount; i++)
             {
-                SetLightPowerStatus(i, on);
+                if (!SetLightPowerStatus(i, on)) { result = false; }
             }
+            return result;
         }
 
         /// <summary>
         /// Because the whole mask is rewritten each time, the local bit is updated first and the
-        /// full mask is sent. This way the other channels keep their current state. The reply is
-        /// read but not checked.
+        /// full mask is sent. This way the other channels keep their current state. The reply must
+        /// be ACK.
         /// </summary>
-        public void SetLightPowerStatus(int channel, bool bOn)
+        public bool SetLightPowerStatus(int channel, bool bOn)
         {
             try
             {
-                if (!IsConnected()) { return; }
-                if (channel < 0 || (_lightChannelCount - 1) < channel) { return; }
+                if (!IsConnected()) { return false; }
+                if (channel < 0 || (_lightChannelCount - 1) < channel) { return false; }
 
                 lock(this)
                 {
@@ -271,17 +274,19 @@ namespace AuroraLight.Welsano
 
                     string recv = "";
                     ReadExisting(packetArray, ref recv);
+                    return recv.Length > 0 && recv[0] == (char)_CommandType.ReceiveAcknowledge;
                 }
             }
             catch(Exception ex)
             {
                 Log.W($"{channel}ch SetLightPowerStatus Failed. ( {ex.Message} )");
+                return false;
             }
         }
         /// <summary>
         /// The percentage is scaled to 0-255 and rounded up. For example, 50 gives ceil(127.5) =
-        /// 128. The frame carries no channel number, so the StepValueRegister write applies to
-        /// whatever channel the device has selected.
+        /// 128. The frame carries no channel number, so the channel is first selected with its bit
+        /// in ChannelSelectRegister, and the StepValueRegister write then applies to it.
         /// </summary>
         public int SetLightBrightness(int channel, int brightnessValue)
         {
@@ -290,8 +295,7 @@ namespace AuroraLight.Welsano
             {
                 if (!IsConnected()) { return (int)ErrorCode.ERR_PORT_IS_NOT_OPENED; }
                 if (!ChannelValidCheck(channel)) { return -12000; }
-                // Input above 100 produces a scaled value above 255, so Convert.ToByte throws and
-                // the method returns ERROR.
+                // Input is a percentage, 0 to 100.
                 if (!ValueValidCheck(brightnessValue)) { return -12000; }
 
                 lock (this)
@@ -301,11 +305,16 @@ namespace AuroraLight.Welsano
                     packetArray[0] = Convert.ToByte(_CommandType.SendStartOfHeader);
                     packetArray[1] = Convert.ToByte(_OperationCoed.Write);
                     packetArray[2] = 0x01;
-                    packetArray[3] = Convert.ToByte(_RegisterAddress.StepValueRegister);
-                    packetArray[4] = Convert.ToByte(brightnessValueDpram);
+                    packetArray[3] = Convert.ToByte(_RegisterAddress.ChannelSelectRegister);
+                    packetArray[4] = Convert.ToByte((int)_ChannelControl.Channel1 << channel);
                     packetArray[5] = Convert.ToByte(_CommandType.SendEndOfTransmission);
 
                     string recv = "";
+                    ReadExisting(packetArray, ref recv);
+                    if (recv[0] != (char)_CommandType.ReceiveAcknowledge) return -15000;
+
+                    packetArray[3] = Convert.ToByte(_RegisterAddress.StepValueRegister);
+                    packetArray[4] = Convert.ToByte(brightnessValueDpram);
                     ReadExisting(packetArray, ref recv);
 
                     // An empty reply makes recv[0] throw, and that exception ends up returned as
@@ -344,13 +353,13 @@ namespace AuroraLight.Welsano
         }
         private bool ValueValidCheck(int iValue)
         {
-            if (iValue <= LIGHT_MAX_VALUE && iValue >= 0)
+            if (iValue <= 100 && iValue >= 0)
             {
                 return true;
             }
             else
             {
-                Log.W($"LightValue Range Error. Range : 0~255, Input : {iValue}");
+                Log.W($"LightValue Range Error. Range : 0~100, Input : {iValue}");
                 return false;
             }
         }

@@ -64,6 +64,7 @@ namespace AuroraLight.Welsano
             catch (Exception ex)
             {
                 Log.W($"InitInternal Failed. ( {ex.Message} )");
+                _commError = true;
                 return result;
             }
         }
@@ -77,7 +78,7 @@ namespace AuroraLight.Welsano
             {
                 if (!IsConnected()) { return (int)ErrorCode.ERR_PORT_IS_NOT_OPENED; }
 
-                SetAllLightPowerStatus(false);
+                if (!SetAllLightPowerStatus(false)) return (int)ErrorCode.ERROR;
 
                 return (int)ErrorCode.SUCCESS;
             }
@@ -93,7 +94,7 @@ namespace AuroraLight.Welsano
             {
                 if (!IsConnected()) { return (int)ErrorCode.ERR_PORT_IS_NOT_OPENED; }
 
-                SetLightPowerStatus(iChannel, false);
+                if (!SetLightPowerStatus(iChannel, false)) return (int)ErrorCode.ERROR;
                 return (int)ErrorCode.SUCCESS;
             }
             catch (Exception ex)
@@ -137,20 +138,22 @@ namespace AuroraLight.Welsano
             }
         }
 
-        public void SetAllLightPowerStatus(bool on)
+        public bool SetAllLightPowerStatus(bool on)
         {
+            bool result = true;
             for (int i = 0; i < _lightChannelCount; i++)
             {
-                SetLightPowerStatus(i, on);
+                if (!SetLightPowerStatus(i, on)) { result = false; }
             }
+            return result;
         }
 
-        public void SetLightPowerStatus(int channel, bool bOn)
+        public bool SetLightPowerStatus(int channel, bool bOn)
         {
             try
             {
-                if (!IsConnected()) { return; }
-                if (channel < 0 || (_lightChannelCount - 1) < channel) { return; }
+                if (!IsConnected()) { return false; }
+                if (channel < 0 || (_lightChannelCount - 1) < channel) { return false; }
 
                 // Off sends 'E', the channel digit, then CR LF. There is no separate on command:
                 // turning a channel on resends its last stored value, so a channel never set
@@ -162,16 +165,17 @@ namespace AuroraLight.Welsano
                     packetArray[1] = Encoding.ASCII.GetBytes(Convert.ToString(channel + 1))[0];
                     packetArray[2] = 0x0D;
                     packetArray[3] = 0x0A;
-                    Write(packetArray, 0);
+                    return Write(packetArray, 0);
                 }
                 else
                 {
-                    SetLightBrightness(channel, LightValue[channel]);
+                    return SetLightBrightness(channel, LightValue[channel]) == (int)ErrorCode.SUCCESS;
                 }
             }
             catch (Exception ex)
             {
                 Log.W($"{channel}ch SetLightPowerStatus Failed. ( {ex.Message} )");
+                return false;
             }
         }
         /// <summary>

@@ -18,6 +18,7 @@ namespace LightSim
         static readonly int[] Value = new int[8];
         static readonly bool[] On = new bool[8];
         static string _type;
+        static int _selected;
         static SerialPort _port;
 
         static int Main(string[] args)
@@ -91,7 +92,7 @@ namespace LightSim
         {
             int n = _type == "ALT_4CH" ? 4 : 8;
             int[] values = frame.Skip(3).Take(n).Select(b => (int)b).ToArray();
-            int sum = n == 4 ? values.Aggregate(0, (a, b) => a ^ b) : values.Take(7).Aggregate(0, (a, b) => a ^ b) ^ (values[7] + 1);
+            int sum = n == 4 ? values.Aggregate(0, (a, b) => a ^ b) : (values.Take(7).Aggregate(0, (a, b) => a ^ b) ^ (values[7] + 1)) & 0xFF;
             bool ok = frame[1] == 0xEF && frame[2] == 0 && frame[3 + n] == sum && frame[4 + n] == 0xEE && frame[5 + n] == 0xEE;
             Answer(ok ? "??" : "NG");
             if (!ok) return "bad frame " + Hex(frame) + ", answered NG";
@@ -145,14 +146,16 @@ namespace LightSim
         }
 
         /// <summary>
-        /// 01 00 01 register data 04: register 34 holds the on/off bits, 28 the brightness step.
+        /// 01 00 01 register data 04: register 34 holds the on/off bits, 20 the selected channel's
+        /// bit, 28 the brightness step of the selected channel.
         /// </summary>
         static string En(byte[] frame)
         {
-            bool ok = frame[0] == 0x01 && frame[1] == 0x00 && frame[2] == 0x01 && frame[5] == 0x04 && (frame[3] == 0x34 || frame[3] == 0x28);
+            bool ok = frame[0] == 0x01 && frame[1] == 0x00 && frame[2] == 0x01 && frame[5] == 0x04 && (frame[3] == 0x34 || frame[3] == 0x28 || frame[3] == 0x20 && frame[4] != 0);
             Answer(ok ? ACK : NAK);
             if (!ok) return "bad frame " + Hex(frame) + ", answered NAK";
-            if (frame[3] == 0x28) return "step = " + frame[4];
+            if (frame[3] == 0x20) return "select ch " + (_selected = System.Numerics.BitOperations.Log2(frame[4]));
+            if (frame[3] == 0x28) return SetValue(_selected, frame[4]);
             for (int i = 0; i < 8; i++) On[i] = (frame[4] >> i & 1) == 1;
             return "on = " + string.Join(",", On.Select(on => on ? 1 : 0));
         }

@@ -54,6 +54,11 @@ namespace AuroraLight.Tests
             pty.Reply("\u00EF\u00EF\0\u000A\u0014\0\0\u001E\u00EE\u00EE", "??");
             Assert.Equal(0, set.Result);
 
+            set = Task.Run(() => light.SetLightValue(new List<int> { 10, 20 }));
+            pty.Reply("\u00EF\u00EF\0\u000A\u0014\0\0\u001E\u00EE\u00EE", "NG");
+            Assert.Equal(-9000, set.Result);
+
+            // A failed answer does not block the next command.
             Assert.Equal(0, light.SetLightValue(2, 7));
             pty.Expect("L2007\r\n");
 
@@ -85,6 +90,10 @@ namespace AuroraLight.Tests
             pty.Reply("\u00EF\u00EF\0\0\0\0\0\0\0\0\u000A\u000B\u00EE\u00EE", "x");
             Assert.Equal(0, set.Result);
 
+            set = Task.Run(() => light.SetLightValue(new List<int> { 0, 0, 0, 0, 0, 0, 0, 255 }));
+            pty.Reply("\u00EF\u00EF\0\0\0\0\0\0\0\0\u00FF\0\u00EE\u00EE", "x");
+            Assert.Equal(0, set.Result);
+
             Assert.Equal(0, light.SetLightValue(5, 128));
             pty.Expect("L5128\r\n");
         }
@@ -112,6 +121,9 @@ namespace AuroraLight.Tests
 
             Assert.Equal(LightDevice.ERR_ARGUMENT, light.SetLightValue(0, 50));
             pty.ExpectNothing();
+
+            light.Deactivate();
+            Assert.Equal(LightDevice.ERR_DEV_COMMUNICATION, light.SetLightValue(1, 50));
         }
 
         [Fact]
@@ -155,10 +167,12 @@ namespace AuroraLight.Tests
             Assert.Equal(LightDevice.ERR_OK, activate.Result);
 
             var set = Task.Run(() => light.SetLightValue(3, 50));
+            pty.Reply("\u0001\0\u0001 \u0008\u0004", ACK);
             pty.Reply("\u0001\0\u0001(\u0080\u0004", ACK);
             Assert.Equal(0, set.Result);
 
             set = Task.Run(() => light.SetLightValue(3, 50));
+            pty.Reply("\u0001\0\u0001 \u0008\u0004", ACK);
             pty.Reply("\u0001\0\u0001(\u0080\u0004", NAK);
             Assert.Equal(-15000, set.Result);
         }

@@ -16,6 +16,7 @@ namespace AuroraLight.Tests
         {
             public Probe(string deviceId) : base(deviceId) { }
             public bool PortOpen => IsPortOpen();
+            public void ClosePort() => Close();
         }
 
         [Fact]
@@ -45,10 +46,10 @@ namespace AuroraLight.Tests
         }
 
         [Fact]
-        public void RefusesNakBadArgumentsAndUseBeforeActivate()
+        public void RefusesNakBadArgumentsUseBeforeActivateAndAClosedPort()
         {
             using var pty = new Pty(13);
-            var light = new LvsPnLightDevice("P1");
+            var light = new Probe("P1");
             Assert.False(light.SetLightValue(2, 100));
             Assert.False(light.SetLightValue(new List<int> { 0, 0, 0, 0 }));
             Assert.False(light.OffLight(1));
@@ -61,6 +62,11 @@ namespace AuroraLight.Tests
             Assert.False(light.SetLightValue(new List<int> { 0, 50, 100 }));
             Assert.False(light.OffLight(0));
             pty.ExpectNothing();
+
+            light.ClosePort();
+            Assert.False(light.SetLightValue(2, 100));
+            Assert.False(light.SetLightValue(new List<int> { 0, 50, 100, 20 }));
+            Assert.False(light.OffLight(3));
         }
 
         [Fact]
