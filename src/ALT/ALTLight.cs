@@ -348,8 +348,8 @@ namespace AuroraLight.ALT
             try
             {
                 bool result = false;
-                string ret_1Byte = "";
-                string ret_4Byte = "";
+                string replyEnd = "";
+                string replyStart = "";
 
                 byte[] readBuff = new byte[BYTE_MAX];
 
@@ -377,13 +377,13 @@ namespace AuroraLight.ALT
                     {
                         // The reply must be at least two characters, or Substring throws and the
                         // catch reports failure.
-                        ret_4Byte = str.Substring(0, 2);
-                        ret_1Byte = str.Substring(str.Length - 2);
+                        replyStart = str.Substring(0, 2);
+                        replyEnd = str.Substring(str.Length - 2);
 
                         // Success requires the reply to start and end with the expected
                         // two-character marker; other replies leave cached values unchanged and
                         // flag a communication error.
-                        if (ret_4Byte == "??" && ret_1Byte == "??")
+                        if (replyStart == "??" && replyEnd == "??")
                         {
                             for (int i = 0; i < LightValue.Length; i++)
                             {
@@ -425,8 +425,8 @@ namespace AuroraLight.ALT
             try
             {
                 bool result = false;
-                string ret_1Byte = "";
-                string ret_4Byte = "";
+                string replyEnd = "";
+                string replyStart = "";
 
                 byte[] readBuff = new byte[BYTE_MAX];
 
@@ -456,10 +456,10 @@ namespace AuroraLight.ALT
                     String str;
                     if ((str = ReadString(readBuff)) != null)
                     {
-                        ret_4Byte = str.Substring(0, 2);
-                        ret_1Byte = str.Substring(str.Length - 2);
+                        replyStart = str.Substring(0, 2);
+                        replyEnd = str.Substring(str.Length - 2);
 
-                        if (ret_4Byte == "??" && ret_1Byte == "??")
+                        if (replyStart == "??" && replyEnd == "??")
                         {
                             for (int i = 0; i < LightValue.Length; i++)
                             {

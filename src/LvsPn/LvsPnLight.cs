@@ -150,19 +150,19 @@ namespace AuroraLight.LvsPn
 
             // Values are scaled before checking, so the 0 to 255 range is tested on the value the
             // board will receive.
-            var denormailzed = DenormailzeBrightness(values);
-            for (int ch = 0; ch < denormailzed.Count; ch++)
+            var denormalized = DenormalizeBrightness(values);
+            for (int ch = 0; ch < denormalized.Count; ch++)
             {
-                if (!IsValidBrightness(denormailzed[ch]))
+                if (!IsValidBrightness(denormalized[ch]))
                 {
-                    Log.E($"Argument Error! Ch : {ch + 1}, Value : {values[ch]}({denormailzed[ch]})", MethodBase.GetCurrentMethod().Name);
+                    Log.E($"Argument Error! Ch : {ch + 1}, Value : {values[ch]}({denormalized[ch]})", MethodBase.GetCurrentMethod().Name);
                     return ERR_ARGUMENT;
                 }
             }
             
             lock (LockThis)
             {
-                var request = CreateAllChannelBrightnessReqMsg(denormailzed);
+                var request = CreateAllChannelBrightnessReqMsg(denormalized);
                 if (Write(request))
                 {
                     byte[] header = new byte[LENGTH_RESPONSE_MSG];
@@ -194,16 +194,16 @@ namespace AuroraLight.LvsPn
         /// </summary>
         public int /*ErrCode*/ SetLightValueInternal(int nCh, int nVal)
         {
-            var denormailzed = DenormailzeBrightness(nVal);
-            if (!IsValidChannel(nCh) || !IsValidBrightness(denormailzed))
+            var denormalized = DenormalizeBrightness(nVal);
+            if (!IsValidChannel(nCh) || !IsValidBrightness(denormalized))
             {
-                Log.E($"Argument Error! Ch : {nCh}, Value : {nVal}({denormailzed})", MethodBase.GetCurrentMethod().Name);
+                Log.E($"Argument Error! Ch : {nCh}, Value : {nVal}({denormalized})", MethodBase.GetCurrentMethod().Name);
                 return ERR_ARGUMENT;
             }
 
             lock (LockThis)
             {
-                var request = CreateSingleChannelBrightnessReqMsg(nCh, denormailzed);
+                var request = CreateSingleChannelBrightnessReqMsg(nCh, denormalized);
                 if (Write(request))
                 {
                     byte[] header = new byte[LENGTH_RESPONSE_MSG];
@@ -398,7 +398,7 @@ namespace AuroraLight.LvsPn
             return msg;
         }
 
-        private List<int> DenormailzeBrightness(List<int> values)
+        private List<int> DenormalizeBrightness(List<int> values)
         {
             if (_config.UseNormalizedBrightness)
             {
@@ -406,7 +406,7 @@ namespace AuroraLight.LvsPn
 
                 foreach (var item in values)
                 {
-                    ret.Add(DenormailzeBrightness(item));
+                    ret.Add(DenormalizeBrightness(item));
                 }
 
                 return ret;
@@ -416,7 +416,7 @@ namespace AuroraLight.LvsPn
             return new List<int>(values);
         }
 
-        private int DenormailzeBrightness(int brightness)
+        private int DenormalizeBrightness(int brightness)
         {
             if (_config.UseNormalizedBrightness)
             {

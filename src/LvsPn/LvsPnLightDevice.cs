@@ -123,16 +123,16 @@ namespace AuroraLight.LvsPn
 
             // The scaling below reads _Config, so this method depends on DoActivate having run
             // first.
-            var denormailzed = DenormailzeBrightness(iValue);
-            if (!IsValidChannel(iChannel) || !IsValidBrightness(denormailzed))
+            var denormalized = DenormalizeBrightness(iValue);
+            if (!IsValidChannel(iChannel) || !IsValidBrightness(denormalized))
             {
-                Log.E($"Argument Error! Ch : {iChannel}, Value : {iValue}({denormailzed})", nameof(SetLightValue));
+                Log.E($"Argument Error! Ch : {iChannel}, Value : {iValue}({denormalized})", nameof(SetLightValue));
                 return false;
             }
 
             lock (LockThis)
             {
-                var request = CreateSingleChannelBrightnessReqMsg(iChannel, denormailzed);
+                var request = CreateSingleChannelBrightnessReqMsg(iChannel, denormalized);
                 // A failed Write returns false without waiting for a reply.
                 if (Write(request))
                 {
@@ -223,19 +223,19 @@ namespace AuroraLight.LvsPn
                 return false;
             }
 
-            var denormailzed = DenormailzeBrightness(values);
-            for (int ch = 0; ch < denormailzed.Count; ch++)
+            var denormalized = DenormalizeBrightness(values);
+            for (int ch = 0; ch < denormalized.Count; ch++)
             {
-                if (!IsValidBrightness(denormailzed[ch]))
+                if (!IsValidBrightness(denormalized[ch]))
                 {
-                    Log.E($"Argument Error! Ch : {ch + 1}, Value : {values[ch]}({denormailzed[ch]})", nameof(SetLightValue));
+                    Log.E($"Argument Error! Ch : {ch + 1}, Value : {values[ch]}({denormalized[ch]})", nameof(SetLightValue));
                     return false;
                 }
             }
 
             lock (LockThis)
             {
-                var request = CreateAllChannelBrightnessReqMsg(denormailzed);
+                var request = CreateAllChannelBrightnessReqMsg(denormalized);
                 if (Write(request))
                 {
                     byte[] header = new byte[LENGTH_RESPONSE_MSG];
@@ -350,7 +350,7 @@ namespace AuroraLight.LvsPn
             return msg;
         }
 
-        private List<int> DenormailzeBrightness(List<int> values)
+        private List<int> DenormalizeBrightness(List<int> values)
         {
             if (_Config.UseNormalizedBrightness)
             {
@@ -358,7 +358,7 @@ namespace AuroraLight.LvsPn
 
                 foreach (var item in values)
                 {
-                    ret.Add(DenormailzeBrightness(item));
+                    ret.Add(DenormalizeBrightness(item));
                 }
 
                 return ret;
@@ -367,7 +367,7 @@ namespace AuroraLight.LvsPn
             return new List<int>(values);
         }
 
-        private int DenormailzeBrightness(int brightness)
+        private int DenormalizeBrightness(int brightness)
         {
             if (_Config.UseNormalizedBrightness)
             {

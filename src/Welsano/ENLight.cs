@@ -211,7 +211,7 @@ namespace AuroraLight.Welsano
         /// <summary>
         /// 통신 형식 값
         /// </summary>
-        public enum _OperationCoed
+        public enum _OperationCode
         {
             Write = 0x00,
             Read,
@@ -262,7 +262,7 @@ namespace AuroraLight.Welsano
                     byte[] packetArray = new byte[6];
 
                     packetArray[0] = Convert.ToByte(_CommandType.SendStartOfHeader);
-                    packetArray[1] = Convert.ToByte(_OperationCoed.Write);
+                    packetArray[1] = Convert.ToByte(_OperationCode.Write);
                     packetArray[2] = 0x01;
                     packetArray[3] = Convert.ToByte(_RegisterAddress.ChannelOnOffRegister);
 
@@ -303,7 +303,7 @@ namespace AuroraLight.Welsano
                     byte[] packetArray = new byte[6];
 
                     packetArray[0] = Convert.ToByte(_CommandType.SendStartOfHeader);
-                    packetArray[1] = Convert.ToByte(_OperationCoed.Write);
+                    packetArray[1] = Convert.ToByte(_OperationCode.Write);
                     packetArray[2] = 0x01;
                     packetArray[3] = Convert.ToByte(_RegisterAddress.ChannelSelectRegister);
                     packetArray[4] = Convert.ToByte((int)_ChannelControl.Channel1 << channel);
