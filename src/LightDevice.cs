@@ -122,7 +122,6 @@ namespace AuroraLight
 
             if (_lightType == eLight.ERI)
             {
-                bool ret = true;
                 // Each of the four channels must report on, and must report exactly iValue. The
                 // first failure, including a read error, returns false.
                 for (int i = 0; i < 4; i++)
@@ -137,7 +136,7 @@ namespace AuroraLight
                     if (rtn1 != ERR_OK) return false;
                     if (val != iValue) return false;
                 }
-                return ret;
+                return true;
             }
 
             return false;
@@ -145,14 +144,12 @@ namespace AuroraLight
 
         private int OffLight()
         {
-            var err = _light.OffLightInternal();
-            return err;
+            return _light.OffLightInternal();
         }
 
         private int OffLight(int iChannel)
         {
-            var err = _light.OffLightInternal(iChannel);
-            return err;
+            return _light.OffLightInternal(iChannel);
         }
 
         private bool IsPortError()

@@ -370,8 +370,6 @@ namespace AuroraLight.ALT
 
                 if (Write(dataSend))  //write value
                 {
-                    string _str = new UTF8Encoding().GetString(dataSend);
-
                     String str;
                     if ((str = ReadString(readBuff)) != null)
                     {
@@ -451,8 +449,6 @@ namespace AuroraLight.ALT
 
                 if (Write(dataSend))  //write value
                 {
-                    string _str = new UTF8Encoding().GetString(dataSend);
-
                     String str;
                     if ((str = ReadString(readBuff)) != null)
                     {
@@ -568,8 +564,6 @@ namespace AuroraLight.ALT
 
                 if (Write(dataSend))  //write value
                 {
-                    string _str = new UTF8Encoding().GetString(dataSend);
-
                     String str;
                     if ((str = ReadString(readBuff)) != null)
                     {
@@ -644,8 +638,6 @@ namespace AuroraLight.ALT
 
                 if (Write(dataSend))  //write value
                 {
-                    string _str = new UTF8Encoding().GetString(dataSend);
-
                     String str;
                     if ((str = ReadString(readBuff)) != null)
                     {

@@ -213,7 +213,6 @@ namespace AuroraLight.CALLATIX
         /// </summary>
         public int SetLightBrightness(int channel, int brightnessValue)
         {
-            uint brightnessValueDpram = (uint)(LIGHT_MAX_VALUE * (brightnessValue * 0.01));
             try
             {
                 if (!IsConnected()) { return (int)ErrorCode.ERR_PORT_IS_NOT_OPENED; }

@@ -54,7 +54,7 @@ namespace AuroraLight.ERI
 
             if (bLightInit)
             {
-                if(bLightInit) Log.D($"[ {_deviceId} CONNECTED ]", nameof(InitInternal));
+                Log.D($"[ {_deviceId} CONNECTED ]", nameof(InitInternal));
                 _commError = !bLightInit;
             }
             else
@@ -339,7 +339,6 @@ namespace AuroraLight.ERI
                             channel
                         );
 
-                    byte[] bufSend = Encoding.UTF8.GetBytes(requestMessage);
                     string resp = WriteAndReadLine(requestMessage);
                     // A null reply means no line arrived before the read timeout.
                     if (resp == null) return -18000;
@@ -353,8 +352,7 @@ namespace AuroraLight.ERI
                         int myFunction = int.Parse(retAry[1]);
                         int myChNum = int.Parse(retAry[2]);
                         // Any state value other than 1 is read as off.
-                        bool value = (int.Parse(retAry[3]) == 1 ? true : false);
-                        isOn = value;
+                        isOn = int.Parse(retAry[3]) == 1;
                         return 0;
                     }
                 }
@@ -390,7 +388,6 @@ namespace AuroraLight.ERI
                             channel
                         );
 
-                    byte[] bufSend = Encoding.UTF8.GetBytes(requestMessage);
                     string resp = WriteAndReadLine(requestMessage);
 
                     // The reply is not checked for null here, so a missing reply ends in the catch
@@ -400,8 +397,7 @@ namespace AuroraLight.ERI
                     {
                         int myFunction = int.Parse(retAry[1]);
                         int myChNum = int.Parse(retAry[2]);
-                        int myBrightness = int.Parse(retAry[3]);
-                        value = myBrightness;
+                        value = int.Parse(retAry[3]);
                         return 0;
                     }
                 }

@@ -204,7 +204,6 @@ namespace AuroraLight.IF
 		/// </summary>
 		public int SetLightBrightness(int channel, int brightnessValue)
         {
-			uint brightnessValueDpram = (uint)(LIGHT_MAX_VALUE * (brightnessValue * 0.01));
 			try
 			{
 				if (!IsConnected()) { return (int)ErrorCode.ERR_PORT_IS_NOT_OPENED; }

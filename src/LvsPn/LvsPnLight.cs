@@ -109,7 +109,7 @@ namespace AuroraLight.LvsPn
             // Channels are numbered 1 to 4 here. An index of 0 is rejected with ERR_ARGUMENT.
             if (!IsValidChannel(iChannel))
             {
-                Log.E($"Argument Error! Ch : {iChannel.ToString()}", MethodBase.GetCurrentMethod().Name);
+                Log.E($"Argument Error! Ch : {iChannel}", MethodBase.GetCurrentMethod().Name);
                 return ERR_ARGUMENT;
             }
 

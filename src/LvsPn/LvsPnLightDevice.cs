@@ -304,7 +304,7 @@ namespace AuroraLight.LvsPn
             // Channels are 1-based here as well, so 0 is rejected.
             if (!IsValidChannel(iChannel))
             {
-                Log.E($"Argument Error! Ch : {iChannel.ToString()}", nameof(OffLight));
+                Log.E($"Argument Error! Ch : {iChannel}", nameof(OffLight));
                 return false;
             }
 

@@ -320,10 +320,10 @@ namespace AuroraLight.Welsano
                     // An empty reply makes recv[0] throw, and that exception ends up returned as
                     // ERROR. Success requires an ACK byte (0x06). Any other byte gives -15000.
                     byte response = Convert.ToByte(recv[0]);
-                    bool isAck = (response == 0x06) ? true : false;
-                    bool isNca = (response == 0x15) ? true : false;
+                    bool isAck = response == (byte)_CommandType.ReceiveAcknowledge;
+                    bool isNak = response == (byte)_CommandType.ReceiveNegativeAcknowledge;
 
-                    if(isAck && !isNca)
+                    if(isAck && !isNak)
                     {
                         LightValue[channel] = brightnessValue;
                         return (int)ErrorCode.SUCCESS;
